@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Text;
+using BrilaNo;
 
 namespace com.solnobex.BI
 {
