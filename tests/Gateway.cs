@@ -48,11 +48,27 @@ namespace Tests
             SEQUENCENO = A(matchseq, 8), TRADEDATE = A(DATE, 8), WEBCODE = A(WEB, 3), ORDERKIND = A("", 1)
         };
 
-        /// <summary>A client that has had the gateway's connected message (seq prefix 12345).</summary>
-        public static ReplyIntegration Connected()
+        public static S.ReplyError Error(string statuscode, string text)
+        {
+            S.Reply r = Reply("0", "A0001", 3, 0, 3);
+            byte[] status = A("", 60);
+            Encoding.UTF8.GetBytes(text).CopyTo(status, 0);
+            return new S.ReplyError
+            {
+                NETWORKID = r.NETWORKID, PRODUCTKIND = r.PRODUCTKIND, INVESTORACNO = r.INVESTORACNO, SUBACT = r.SUBACT,
+                EXECTYPE = r.EXECTYPE, ORDERNO = r.ORDERNO, BS = r.BS, COMMODITYID = r.COMMODITYID, ORDERTYPE = r.ORDERTYPE,
+                ORDERPRICE = r.ORDERPRICE, ORDERQUANTITY = r.ORDERQUANTITY, AFTERQUANTITY = r.AFTERQUANTITY,
+                BEFOREQUANTITY = r.BEFOREQUANTITY, OPENOFFSETFLAG = r.OPENOFFSETFLAG, ORDERCONDITION = r.ORDERCONDITION,
+                BROKERID = r.BROKERID, TRADEDATE = r.TRADEDATE, ORDERTIME = r.ORDERTIME, STATUSCODE = A(statuscode, 7),
+                WEBCODE = r.WEBCODE, SOURCECODE = r.SOURCECODE, ORDERSTATUS = status, ORDERKIND = r.ORDERKIND
+            };
+        }
+
+        /// <summary>A client that has had the gateway's connected message.</summary>
+        public static ReplyIntegration Connected(string prefix = "12345")
         {
             var ri = new ReplyIntegration { UserID = "USER01", Tradedate = DATE };
-            ri.Received(ri.CombineConnected("12345"));
+            ri.Received(ri.CombineConnected(prefix));
             return ri;
         }
 
