@@ -37,6 +37,7 @@ namespace com.solnobex.tool
 
         protected internal watchCount()
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             _watchs = new Stopwatch();
             _watchm = new Stopwatch();
         }
