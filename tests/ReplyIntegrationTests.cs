@@ -271,7 +271,7 @@ namespace Tests
             ReplyIntegration ri = Connected();
             byte[] got = null;
             ri.ReceivedOther += b => got = b;
-            byte[] p = Packet(34, "", new S.SOLNOBEXHead { HEAD = A("X", 1), MESSAGETIME = A("", 9), OLDSEQ = A("", 9), NEWSEQ = A("", 9), USERID = A("", 20), LENGTH = new byte[2] });
+            byte[] p = Packet(34, "", null);
             ri.Received(p);
             Assert.Same(p, got);
         }
