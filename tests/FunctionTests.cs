@@ -35,11 +35,14 @@ namespace Tests
             Assert.Equal("001250", Function.setPrice(4, 2, 12.5m));
             Assert.Equal("001200", Function.setPrice(4, 2, -12m));
             Assert.Equal(Encoding.ASCII.GetBytes("001250"), Function.setPriceByte(4, 2, -12.5m));
+            Assert.Equal("001255", Function.setPrice(4, 2, 12.555m));
+            Assert.Equal("12.5", Function.setPriceCOMP("", 3, 1, Function.getPriceCOMP("", 3, 1, 12.55m)));
         }
 
         [Theory]
         [InlineData("", 3, 1, "12.5", 2)]
         [InlineData("", 3, 1, "12", 2)]
+        [InlineData("", 3, 0, "0", 2)]
         [InlineData("-", 5, 2, "-12.5", 4)]
         [InlineData("", 10, 4, "123456.789", 8)]
         [InlineData("-", 10, 4, "-123456.789", 8)]
@@ -47,6 +50,7 @@ namespace Tests
         {
             byte[] b = Function.getPriceCOMP(sign, h, t, decimal.Parse(price));
             Assert.Equal(width, b.Length);
+            Assert.Equal(decimal.Parse(price), decimal.Parse(Function.setPriceCOMP(sign, h, t, b)));
             Assert.Equal(decimal.Parse(price), decimal.Parse(Function.setPriceCOMP(sign, h, t, b)));
         }
 

@@ -325,6 +325,15 @@ namespace Tests
             DataRow dr = ri.SeqData[seq];
             Assert.Equal(3, dr["NOMATCHQTY"]);
             Assert.Equal(R.MATCHEDPART, dr["ORDERSTATUS"]);
+
+            string filled = Order(ri, "0", 2, out byte[] echo2, net: "N0000002");
+            ri.Received(echo2);
+            ri.Received(Packet(S.INFO_MATCHREPLY, filled, Fill("A0002", 2, "00000002", "N0000002")));
+            ri.Received(Packet(S.INFO_REPLY, filled, Reply("0", "A0002", 2, 0, 2, "N0000002")));
+            Assert.Equal(R.MATCHED, ri.DelTmp[DATE + WEB + "N0000002"]["ORDERSTATUS"]);
+            Assert.False(ri.SeqData.ContainsKey(filled));
+            Assert.False(ri.NetWorkidData.ContainsKey(DATE + WEB + "N0000002"));
+            Assert.Single(ri.OrderReply.Rows);
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace com.solnobex.BI
             String[] p = OrderPrice.ToString().Split('.');
             if (p.Length > 1)
             {
-                return System.Text.Encoding.ASCII.GetBytes(p[0].PadLeft(h, '0') + p[1].PadRight(t, '0'));
+                return System.Text.Encoding.ASCII.GetBytes(p[0].PadLeft(h, '0') + p[1].PadRight(t, '0').Substring(0, t));
             }
             else
             {
@@ -207,7 +207,7 @@ namespace com.solnobex.BI
             String[] p = OrderPrice.ToString().Split('.');
             if (p.Length > 1)
             {
-                return p[0].PadLeft(h, '0') + p[1].PadRight(t, '0');
+                return p[0].PadLeft(h, '0') + p[1].PadRight(t, '0').Substring(0, t);
             }
             else
             {
@@ -223,7 +223,7 @@ namespace com.solnobex.BI
             byte[] result = null;
             if (Prices.Length > 1)
             {
-                OrderPrice = Prices[0].PadLeft(h, ' ') + Prices[1].PadRight(t, '0');
+                OrderPrice = Prices[0].PadLeft(h, ' ') + Prices[1].PadRight(t, '0').Substring(0, t);
                 if (Length > 9)
                 {
                     result = Sign == "" ? BitConverter.GetBytes(UInt64.Parse(OrderPrice)) : BitConverter.GetBytes(Int64.Parse(OrderPrice));
@@ -268,7 +268,7 @@ namespace com.solnobex.BI
             {
                 int Length = h + t;
                 string OrderPrice = "";
-                if (BitConverter.IsLittleEndian) Array.Reverse(Price);
+                if (BitConverter.IsLittleEndian) Array.Reverse(Price = (byte[])Price.Clone());
                 if (Length > 9)
                 {
                     if (t > 0)
@@ -308,11 +308,11 @@ namespace com.solnobex.BI
                         OrderPrice = Sign == "" ? BitConverter.ToUInt16(Price, 0).ToString() : BitConverter.ToInt16(Price, 0).ToString();
                     }
                 }
-                return OrderPrice.TrimStart('0');
+                return OrderPrice.TrimStart('0').PadLeft(1, '0');
             }
             catch (Exception)
             {
-                return "0";
+                throw;
             }
         }
 

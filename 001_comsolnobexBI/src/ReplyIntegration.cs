@@ -1470,7 +1470,7 @@ namespace com.solnobex.BI
                             ReplyObject.ReplyDr = dr;
                             if (oldseq.Trim() != "")
                             {
-                                _SeqData[oldseq] = dr;
+                                _SeqData[oldseq.Trim()] = dr;
                             }
                             if (webcode != "LIV" && networkid != "00000000")
                             {
@@ -1896,7 +1896,8 @@ namespace com.solnobex.BI
                         // live indexes only when nothing is unmatched and some step beyond the
                         // acknowledgement has been seen. "12" (sent, then acknowledged) and "2"
                         // (acknowledgement only) stay live even at zero unmatched, and so does
-                        // ORDERTYPE "M".
+                        // ORDERTYPE "M"; after "E" (a fill or reduction came first) any order
+                        // with nothing unmatched retires.
                         if (!drSel[0]["RAWSTATUS"].ToString().Contains("E"))
                         {
                             if (drSel[0]["RAWSTATUS"].ToString() != "12" && drSel[0]["RawStatus"].ToString() != "2")
@@ -1918,6 +1919,10 @@ namespace com.solnobex.BI
                             {
                                 if (webcode != "LIV" && networkid != "00000000") _DelTmp[orderdate + webcode + networkid] = ReplyObject.ReplyDr;
                                 else _DelTmp[brokerid + orderno] = ReplyObject.ReplyDr;
+                                _SeqData.Remove(seq);
+                                if (webcode != "LIV" && networkid != "00000000") _NetWorkidData.Remove(orderdate + webcode + networkid);
+                                else _OrderNoData.Remove(brokerid + orderno);
+                                _OrderReply.Rows.Remove(drSel[0]);
                             }
                         }
 
