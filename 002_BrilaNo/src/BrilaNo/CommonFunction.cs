@@ -124,9 +124,10 @@ namespace BrilaNo
         private static string EscapeString(string s)
         {
             // Backslashes are doubled first. Doing it later would also double the backslashes
-            // added for quotes and line breaks.
-            return s.Replace("\\", "\\\\").Replace("\"", "\\\"")
-                    .Replace("\n", "\\n").Replace("\r", "\\r");
+            // added for quotes and line breaks. Other control characters become \u escapes.
+            return string.Concat(s.Replace("\\", "\\\\").Replace("\"", "\\\"")
+                    .Replace("\n", "\\n").Replace("\r", "\\r")
+                    .Select(c => c < ' ' ? "\\u" + ((int)c).ToString("x4") : c.ToString()));
         }
     }
 }

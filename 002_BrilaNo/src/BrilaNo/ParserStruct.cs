@@ -15,18 +15,30 @@ namespace BrilaNo
             // this many bytes.
             int rawsize = Marshal.SizeOf(obj);
             IntPtr buffer = Marshal.AllocHGlobal(rawsize);
-            Marshal.Copy(bytearray, 0, buffer, rawsize);
-            obj = (T)Marshal.PtrToStructure(buffer, typeof(T));
-            Marshal.FreeHGlobal(buffer);
+            try
+            {
+                Marshal.Copy(bytearray, 0, buffer, rawsize);
+                obj = (T)Marshal.PtrToStructure(buffer, typeof(T));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
         }
 
         public static void ByteArrayToStructure(Byte[] bytearray, int index, ref T obj)
         {
             int rawsize = Marshal.SizeOf(obj);
             IntPtr buffer = Marshal.AllocHGlobal(rawsize);
-            Marshal.Copy(bytearray, index, buffer, rawsize);
-            obj = (T)Marshal.PtrToStructure(buffer, typeof(T));
-            Marshal.FreeHGlobal(buffer);
+            try
+            {
+                Marshal.Copy(bytearray, index, buffer, rawsize);
+                obj = (T)Marshal.PtrToStructure(buffer, typeof(T));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
         }
     }
 }
