@@ -51,6 +51,7 @@ namespace Tests
             byte[] b = Function.getPriceCOMP(sign, h, t, decimal.Parse(price));
             Assert.Equal(width, b.Length);
             Assert.Equal(decimal.Parse(price), decimal.Parse(Function.setPriceCOMP(sign, h, t, b)));
+            // Decoding leaves the caller's bytes as they were, so a second decode agrees.
             Assert.Equal(decimal.Parse(price), decimal.Parse(Function.setPriceCOMP(sign, h, t, b)));
         }
 
