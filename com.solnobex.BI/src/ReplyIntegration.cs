@@ -1006,9 +1006,9 @@ namespace com.solnobex.BI
                 Order.NETWORKID = Encoding.ASCII.GetBytes(NETWORKID.PadRight(10, ' '));
                 Order.WEBCODE = Encoding.ASCII.GetBytes(WEBCODE.PadRight(3, ' '));
                 Order.IP = Encoding.ASCII.GetBytes(IP.PadRight(30, ' '));
-                string ordertype = "";
+                string orderkind = "";
                 // ORDERKIND is always sent as a single space.
-                Order.ORDERKIND = Encoding.ASCII.GetBytes(ordertype.PadRight(1, ' '));
+                Order.ORDERKIND = Encoding.ASCII.GetBytes(orderkind.PadRight(1, ' '));
 
                 // The out data is the Order struct alone, without header or tail, as ASCII text.
                 data = Encoding.ASCII.GetString(SockClientParserFunction.StructureToByteArray(Order));//Signature
@@ -1088,7 +1088,7 @@ namespace com.solnobex.BI
                                 dr["SEQ"] = seq;
                                 dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), COMMODITYID);
                                 dr["SOURCECODE"] = SOURCECODE;
-                                dr["ORDERKIND"] = ordertype;
+                                dr["ORDERKIND"] = orderkind;
                                 // RAWSTATUS records which messages have touched the row, one
                                 // character each: "1" sent or echoed, "2" acknowledged, "3"
                                 // reduced or cancelled, "4" fill, "5" error. "E" is appended when
@@ -1258,17 +1258,17 @@ namespace com.solnobex.BI
         }
        
         /// <summary>
-        /// Copies the arr to arr.
+        /// Copies one row into another.
         /// </summary>
+        /// <param name="Des">The destination.</param>
         /// <param name="Src">The source.</param>
-        /// <param name="Des">The string.</param>
-        private void CopySrcToDesRow(DataRow Src, DataRow Des)
+        private void CopySrcToDesRow(DataRow Des, DataRow Src)
         {
             // Copies every column of the second row into the first, by position; both rows must
             // come from tables with the same column layout.
-            for (int i = 0; i < Des.ItemArray.Length; i++)
+            for (int i = 0; i < Src.ItemArray.Length; i++)
             {
-                Src[i] = Des[i];
+                Des[i] = Src[i];
             }
         }
         /// <summary>
@@ -1329,7 +1329,7 @@ namespace com.solnobex.BI
                 string networkid = Encoding.ASCII.GetString(Order.NETWORKID);
                 string webcode = Encoding.ASCII.GetString(Order.WEBCODE);
                 string ip = Encoding.ASCII.GetString(Order.IP);
-                string ordertype_ip = Encoding.ASCII.GetString(Order.ORDERKIND);
+                string orderkind = Encoding.ASCII.GetString(Order.ORDERKIND);
                 string orderdate = Encoding.ASCII.GetString(Order.TRADEDATE);
 
 
@@ -1406,7 +1406,7 @@ namespace com.solnobex.BI
                         drSel[0]["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
                         drSel[0]["SOURCECODE"] = sourcecode;
                         drSel[0]["SUBACT"] = subact;
-                        drSel[0]["ORDERKIND"] = ordertype_ip;
+                        drSel[0]["ORDERKIND"] = orderkind;
                         drSel[0]["IP"] = ip;
                         drSel[0]["RAWSTATUS"] = "1";
                         drSel[0].EndEdit();
@@ -1463,7 +1463,7 @@ namespace com.solnobex.BI
                             dr["SOURCECODE"] = sourcecode;
                             dr["BROKERID"] = brokerid;
                             dr["WEBCODE"] = webcode;
-                            dr["ORDERKIND"] = ordertype_ip;
+                            dr["ORDERKIND"] = orderkind;
                             dr["IP"] = ip;
                             dr["RAWSTATUS"] = "1";
                             _OrderReply.Rows.Add(dr);
@@ -1545,7 +1545,7 @@ namespace com.solnobex.BI
                 string networkid = Encoding.ASCII.GetString(Order.NETWORKID);
                 string webcode = Encoding.ASCII.GetString(Order.WEBCODE);
                 string ip = Encoding.ASCII.GetString(Order.IP);
-                string ordertype_ip = Encoding.ASCII.GetString(Order.ORDERKIND);
+                string orderkind = Encoding.ASCII.GetString(Order.ORDERKIND);
                 string orderdate = Encoding.ASCII.GetString(Order.TRADEDATE);
                 // Echoes of signed orders only append to OrderReplyDetail; the order book is not
                 // touched. That table has no key, so repeated echoes all stay. Its lock is
@@ -1572,7 +1572,7 @@ namespace com.solnobex.BI
                     dr["ORDERTYPE"] = ordertype;
                     dr["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
                     dr["SOURCECODE"] = sourcecode;
-                    dr["ORDERKIND"] = ordertype_ip;
+                    dr["ORDERKIND"] = orderkind;
                     dr["WEBCODE"] = webcode;
                     dr["NETWORKID"] = networkid;
                     dr["PRODUCTKIND"] = productkind;
@@ -1633,7 +1633,7 @@ namespace com.solnobex.BI
                 string orderdate = Encoding.ASCII.GetString(Reply.TRADEDATE);
                 string ordertime = Encoding.ASCII.GetString(Reply.ORDERTIME);
                 string webcode = Encoding.ASCII.GetString(Reply.WEBCODE);
-                string ordertype_ip = Encoding.ASCII.GetString(Reply.ORDERKIND);
+                string orderkind = Encoding.ASCII.GetString(Reply.ORDERKIND);
                 // Reformats HHmmss as HH:mm:ss, e.g. "093015" becomes "09:30:15". A field shorter
                 // than six characters throws here, before the lock is taken.
                 ordertime = ordertime.Substring(0, 2) + ":" + ordertime.Substring(2, 2) + ":" + ordertime.Substring(4, 2);
@@ -1731,7 +1731,7 @@ namespace com.solnobex.BI
                         drSel[0]["ORDERTYPE"] = ordertype;
                         drSel[0]["ORDERCONDITION"] = ordercondition;
                         drSel[0]["WEBCODE"] = webcode;
-                        drSel[0]["ORDERKIND"] = ordertype_ip;
+                        drSel[0]["ORDERKIND"] = orderkind;
                         drSel[0]["SEQ"] = seq.Trim();
                         // This "if" has no braces: the else below pairs with the RAWSTATUS test,
                         // so for status code "ERRDS48" neither branch runs and the status stays as
@@ -1973,7 +1973,7 @@ namespace com.solnobex.BI
                             {
                                 dr["SOURCECODE"] = sourcecode;
                             }
-                            dr["ORDERKIND"] = ordertype_ip;
+                            dr["ORDERKIND"] = orderkind;
                             dr["BROKERID"] = brokerid;
                             dr["WEBCODE"] = webcode;
                             // STATUSCODE and ORDERSTATUS are set per exec type; an exec type not
@@ -2085,9 +2085,9 @@ namespace com.solnobex.BI
                 string sourcecode = Encoding.ASCII.GetString(Reply.SOURCECODE);
                 // Encoding.Default is the system code page; this status text may hold non-ASCII
                 // characters that ASCII decoding would turn into '?'.
-                string tmpstatuscode = Encoding.Default.GetString(Reply.ORDERSTATUS);
+                string orderstatus = Encoding.Default.GetString(Reply.ORDERSTATUS);
                 ordertime = ordertime.Substring(0, 2) + ":" + ordertime.Substring(2, 2) + ":" + ordertime.Substring(4, 2);
-                string ordertype_ip = Encoding.ASCII.GetString(Reply.ORDERKIND);
+                string orderkind = Encoding.ASCII.GetString(Reply.ORDERKIND);
                 seq = seq.Trim();
 
                 lock (_OrderReply)
@@ -2143,9 +2143,9 @@ namespace com.solnobex.BI
                         // The gateway's status code and text replace the stored status outright,
                         // with no per-exec-type rules as in ReceivedReply.
                         drSel[0]["STATUSCODE"] = statuscode;
-                        drSel[0]["ORDERSTATUS"] = tmpstatuscode;
+                        drSel[0]["ORDERSTATUS"] = orderstatus;
                         drSel[0]["WEBCODE"] = webcode;
-                        drSel[0]["ORDERKIND"] = ordertype_ip;
+                        drSel[0]["ORDERKIND"] = orderkind;
                         drSel[0]["RAWSTATUS"] = drSel[0]["RAWSTATUS"].ToString() + "5";
                         drSel[0].EndEdit();
                         ReplyObject.ReplyDr = _OrderReply.NewRow();
@@ -2200,14 +2200,14 @@ namespace com.solnobex.BI
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), productid);
 
                             dr["STATUSCODE"] = statuscode;
-                            dr["ORDERSTATUS"] = tmpstatuscode;
+                            dr["ORDERSTATUS"] = orderstatus;
                             dr["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
                             dr["SEQ"] = seq.Trim();
                             dr["WEBCODE"] = webcode;
                             dr["BROKERID"] = brokerid;
                             dr["ORDERTYPE"] = ordertype;
                             dr["SOURCECODE"] = sourcecode;
-                            dr["ORDERKIND"] = ordertype_ip;
+                            dr["ORDERKIND"] = orderkind;
                             // On a new row RAWSTATUS starts as "", so this always ends as "5E".
                             dr["RAWSTATUS"] = dr["RAWSTATUS"].ToString() + "5";
                             if (!dr["RAWSTATUS"].ToString().Contains("2"))
@@ -2242,7 +2242,7 @@ namespace com.solnobex.BI
                             // The retired copy takes the new status, and DbUpateRow is raised
                             // under the book lock so the change can be written back.
                             ReplyObject.ReplyDr["STATUSCODE"] = statuscode;
-                            ReplyObject.ReplyDr["ORDERSTATUS"] = tmpstatuscode;
+                            ReplyObject.ReplyDr["ORDERSTATUS"] = orderstatus;
                             onDbUpateRow(ReplyObject.ReplyDr);
                         }
                     }
@@ -2306,7 +2306,7 @@ namespace com.solnobex.BI
                 string orderdate = Encoding.ASCII.GetString(Reply.TRADEDATE);
                 string webcode = Encoding.ASCII.GetString(Reply.WEBCODE);
                 matchtime = matchtime.Substring(0, 2) + ":" + matchtime.Substring(2, 2) + ":" + matchtime.Substring(4, 2);
-                string ordertype_ip = Encoding.ASCII.GetString(Reply.ORDERKIND);
+                string orderkind = Encoding.ASCII.GetString(Reply.ORDERKIND);
                 string sourcecode = "";
                 seq = seq.Trim();
                 lock (_OrderReply)
@@ -2392,7 +2392,7 @@ namespace com.solnobex.BI
                         drSel[0]["OPENOFFSETFLAG"] = offset;
                         drSel[0]["WEBCODE"] = webcode;
                         drSel[0]["SUBACT"] = subact;
-                        drSel[0]["ORDERKIND"] = ordertype_ip;
+                        drSel[0]["ORDERKIND"] = orderkind;
                         drSel[0]["RAWSTATUS"] = drSel[0]["RAWSTATUS"].ToString() + "4";
                         drSel[0].EndEdit();
                         ReplyObject.ReplyDr = _OrderReply.NewRow();
@@ -2447,7 +2447,7 @@ namespace com.solnobex.BI
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), productid);
                             dr["BROKERID"] = brokerid;
                             dr["WEBCODE"] = webcode;
-                            dr["ORDERKIND"] = ordertype_ip;
+                            dr["ORDERKIND"] = orderkind;
                             dr["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
                             dr["ORDERTYPE"] = ordertype;
                             dr["RAWSTATUS"] = dr["RAWSTATUS"].ToString() + "4";
@@ -2513,7 +2513,7 @@ namespace com.solnobex.BI
                     ReplyMatchDr["MATCHSEQ"] = matchseq;
                     ReplyMatchDr["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
                     ReplyMatchDr["MULTIPLEKIND"] = Function.getMultipleKind(ReplyMatchDr["PRODUCTKIND"].ToString(), productid);
-                    ReplyMatchDr["ORDERKIND"] = ordertype_ip;
+                    ReplyMatchDr["ORDERKIND"] = orderkind;
                     // The row is added only to pass the table's column types and key checks (no
                     // null key parts) and to be copied, then removed. The table therefore holds no
                     // rows between calls, and its key never rejects a fill seen before.
@@ -2569,7 +2569,7 @@ namespace com.solnobex.BI
                 string ordertime = Encoding.ASCII.GetString(Reply.ORDERTIME);
                 string webcode = Encoding.ASCII.GetString(Reply.WEBCODE);
                 string sourcecode = Encoding.ASCII.GetString(Reply.SOURCECODE);
-                string ordertype_ip = Encoding.ASCII.GetString(Reply.ORDERKIND);
+                string orderkind = Encoding.ASCII.GetString(Reply.ORDERKIND);
                 string time = "";
                 seq = seq.Trim();
                 ordertime = ordertime.Substring(0, 2) + ":" + ordertime.Substring(2, 2) + ":" + ordertime.Substring(4, 2);
@@ -2621,7 +2621,7 @@ namespace com.solnobex.BI
                         drSel[0]["ORDERTIME"] = ordertime;
                         drSel[0]["SUBACT"] = subact;
                         drSel[0]["WEBCODE"] = webcode;
-                        drSel[0]["ORDERKIND"] = ordertype_ip;
+                        drSel[0]["ORDERKIND"] = orderkind;
 
                         // DELQTY grows by beforeqty - afterqty but is capped so DELQTY + MATCHQTY
                         // never exceeds ORDERQTY. Example: 10 ordered, 3 matched, before 7 and
@@ -2760,7 +2760,7 @@ namespace com.solnobex.BI
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), productid);
                             dr["mdate"] = System.DateTime.Now.ToString(MDATE_FORMAT);
                             dr["WEBCODE"] = webcode;
-                            dr["ORDERKIND"] = ordertype_ip;
+                            dr["ORDERKIND"] = orderkind;
                             dr["ORDERTYPE"] = ordertype;
                             dr["SOURCECODE"] = sourcecode;
                             dr["RAWSTATUS"] = dr["RAWSTATUS"].ToString() + "3";

@@ -29,7 +29,7 @@ namespace com.solnobex.tool
         int _Counts = 0;
         int _Countm_MAX = 100;
 
-        long _sencond_MAX = 1000;
+        long _second_MAX = 1000;
         long _minute_MAX = 60000;
 
         int _Countm = 0;
@@ -80,8 +80,8 @@ namespace com.solnobex.tool
         /// </summary>
         protected internal long Second
         {
-            get { return _sencond_MAX; }
-            set { _sencond_MAX = value; }
+            get { return _second_MAX; }
+            set { _second_MAX = value; }
         }
 
         protected internal long Minute
@@ -164,7 +164,7 @@ namespace com.solnobex.tool
                 onTraces("ms : " + _watchs.ElapsedMilliseconds.ToString() + " count = " + _Counts.ToString());
                 return true;
             }
-            else if (_watchs.ElapsedMilliseconds > _sencond_MAX - 1)
+            else if (_watchs.ElapsedMilliseconds > _second_MAX - 1)
             {
                 // A call at or after the window length opens a new window with itself as the first
                 // call.
@@ -183,7 +183,7 @@ namespace com.solnobex.tool
                 }
                 else
                 {
-                    if (_watchs.ElapsedMilliseconds > _sencond_MAX - 1)
+                    if (_watchs.ElapsedMilliseconds > _second_MAX - 1)
                     {
                         _watchs.Reset();
                         _watchs.Stop();
