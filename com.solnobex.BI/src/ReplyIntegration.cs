@@ -829,7 +829,6 @@ namespace com.solnobex.BI
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEX;
                 SOLNOBEX = new SockClientParserFunction.SOLNOBEXHead();
                 string data = "";
-                byte[] btmp = null;
 
                 for (int i = 0; i < comact.Length; i++)
                 {
@@ -838,7 +837,7 @@ namespace com.solnobex.BI
                     // bytes 00 1E.
                     data += comact[i].PadRight(10, ' ');
                 }
-                btmp = Encoding.ASCII.GetBytes(data);
+                byte[] btmp = Encoding.ASCII.GetBytes(data);
 
                 SOLNOBEX.HEAD = new byte[] { SockClientParserFunction.INFO_LOGIN };
                 SOLNOBEX.MESSAGETIME = Encoding.ASCII.GetBytes(System.DateTime.Now.ToString("HHmmssfff"));
@@ -884,13 +883,11 @@ namespace com.solnobex.BI
             {
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEX;
                 SOLNOBEX = new SockClientParserFunction.SOLNOBEXHead();
-                string data = "";
-                byte[] btmp = null;
 
                 // Three 7-character fields give a 21-byte body, LENGTH bytes 00 15; longer values
                 // are not cut.
-                data = brokerid.PadRight(7, ' ') + act.PadRight(7, ' ') + subact.PadRight(7, ' ');
-                btmp = Encoding.ASCII.GetBytes(data);
+                string data = brokerid.PadRight(7, ' ') + act.PadRight(7, ' ') + subact.PadRight(7, ' ');
+                byte[] btmp = Encoding.ASCII.GetBytes(data);
 
                 SOLNOBEX.HEAD = new byte[] { SockClientParserFunction.INFO_REGTRADEACT };
                 SOLNOBEX.MESSAGETIME = Encoding.ASCII.GetBytes(System.DateTime.Now.ToString("HHmmssfff"));
@@ -1015,10 +1012,9 @@ namespace com.solnobex.BI
 
 
                 // 1~9999 use thread safe. 20100618
-                int _OrderSerial = 0;
                 // Interlocked.Increment gives each concurrent call its own serial. The serial is
                 // taken before the prefix check, so a call that throws still uses one up.
-                _OrderSerial = Interlocked.Increment(ref OrderCurrentSerial);
+                int _OrderSerial = Interlocked.Increment(ref OrderCurrentSerial);
                 // The 5-character prefix comes from the connected message; until one arrives no
                 // order can be built and null is returned.
                 if (_seq.Length != 5)
@@ -1111,11 +1107,11 @@ namespace com.solnobex.BI
                             // included, the ones stored from replies.
                             if (WEBCODE != "LIV" && NETWORKID != "00000000")
                             {
-                                bool result=_NetWorkidData.TryGetValue(orderdate + WEBCODE + NETWORKID, out dr);
+                                _NetWorkidData.TryGetValue(orderdate + WEBCODE + NETWORKID, out dr);
                             }
                             else
                             {
-                                bool result = _OrderNoData.TryGetValue(BROKERID + ORDERNO, out dr);
+                                _OrderNoData.TryGetValue(BROKERID + ORDERNO, out dr);
                             }
                             if (dr == null)
                             {
@@ -1140,11 +1136,11 @@ namespace com.solnobex.BI
                         case "4":
                             if (WEBCODE != "LIV" && NETWORKID != "00000000")
                             {
-                                bool result = _NetWorkidData.TryGetValue(orderdate + WEBCODE + NETWORKID, out dr);
+                                _NetWorkidData.TryGetValue(orderdate + WEBCODE + NETWORKID, out dr);
                             }
                             else
                             {
-                                bool result = _OrderNoData.TryGetValue(BROKERID + ORDERNO, out dr);
+                                _OrderNoData.TryGetValue(BROKERID + ORDERNO, out dr);
                             }
                             if (dr == null)
                             {
@@ -1167,11 +1163,11 @@ namespace com.solnobex.BI
                         case "M":
                             if (WEBCODE != "LIV" && NETWORKID != "00000000")
                             {
-                                bool result = _NetWorkidData.TryGetValue(orderdate + WEBCODE + NETWORKID, out dr);
+                                _NetWorkidData.TryGetValue(orderdate + WEBCODE + NETWORKID, out dr);
                             }
                             else
                             {
-                                bool result = _OrderNoData.TryGetValue(BROKERID + ORDERNO, out dr);
+                                _OrderNoData.TryGetValue(BROKERID + ORDERNO, out dr);
                             }
                             if (dr == null)
                             {
@@ -1271,16 +1267,6 @@ namespace com.solnobex.BI
                 Des[i] = Src[i];
             }
         }
-        /// <summary>
-        /// Gets the raw status.
-        /// </summary>
-        /// <param name="RawStatus">The raw status.</param>
-        /// <returns>System.Boolean.</returns>
-        private bool getRawStatus(string RawStatus)
-        {
-            return true;
-
-        }
         #endregion
         #region 封包parser後
 
@@ -1306,11 +1292,7 @@ namespace com.solnobex.BI
                 SockClientParserFunction.Order Order = SOLNOBEXOrder.Order;
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEX = SOLNOBEXOrder.Head;
 
-                string messagetime = Encoding.ASCII.GetString(SOLNOBEX.MESSAGETIME);
                 string oldseq = Encoding.ASCII.GetString(SOLNOBEX.OLDSEQ);
-                string newseq = Encoding.ASCII.GetString(SOLNOBEX.NEWSEQ);
-                string userid = Encoding.ASCII.GetString(SOLNOBEX.USERID);
-                string length = Encoding.ASCII.GetString(SOLNOBEX.LENGTH);
 
                 string productkind = Encoding.ASCII.GetString(Order.PRODUCTKIND);
                 string exectype = Encoding.ASCII.GetString(Order.EXECTYPE);
@@ -1337,7 +1319,6 @@ namespace com.solnobex.BI
                 {
                     DataRow[] drSel;
                     DataRow dr;
-                    string temp = "";
                     // An echoed new order is matched by old seq first, falling back to the key;
                     // other exec types are matched by key only.
                     if (exectype == "0")
@@ -1520,13 +1501,6 @@ namespace com.solnobex.BI
                 SOLNOBEXOrder = new SockClientParserFunction.SOLNOBEXOrder();
                 ParserStruct<SockClientParserFunction.SOLNOBEXOrder>.ByteArrayToStructure(buffer, ref SOLNOBEXOrder);
                 SockClientParserFunction.Order Order = SOLNOBEXOrder.Order;
-                SockClientParserFunction.SOLNOBEXHead SOLNOBEX = SOLNOBEXOrder.Head;
-
-                string messagetime = Encoding.ASCII.GetString(SOLNOBEX.MESSAGETIME);
-                string oldseq = Encoding.ASCII.GetString(SOLNOBEX.OLDSEQ);
-                string newseq = Encoding.ASCII.GetString(SOLNOBEX.NEWSEQ);
-                string userid = Encoding.ASCII.GetString(SOLNOBEX.USERID);
-                string length = Encoding.ASCII.GetString(SOLNOBEX.LENGTH);
 
                 string productkind = Encoding.ASCII.GetString(Order.PRODUCTKIND);
                 string exectype = Encoding.ASCII.GetString(Order.EXECTYPE);
@@ -1698,7 +1672,6 @@ namespace com.solnobex.BI
                     }
                     if (drSel.Length != 0)
                     {
-                        string tmpstatuscode = drSel[0]["STATUSCODE"].ToString();
                         drSel[0].BeginEdit();
                         drSel[0]["ORDERNO"] = orderno;
                         drSel[0]["TRADEDATE"] = orderdate;
@@ -2132,7 +2105,6 @@ namespace com.solnobex.BI
                     }
                     if (drSel.Length != 0)
                     {
-                        string tmpstatuscode2 = drSel[0]["STATUSCODE"].ToString();
                         drSel[0].BeginEdit();
                         drSel[0]["ORDERNO"] = orderno;
                         drSel[0]["TRADEDATE"] = orderdate;
@@ -2287,7 +2259,6 @@ namespace com.solnobex.BI
                 string productid = Encoding.ASCII.GetString(Reply.COMMODITYID).Trim();
                 string bs = Encoding.ASCII.GetString(Reply.BS);
                 string ordertype = Encoding.ASCII.GetString(Reply.ORDERTYPE);
-                string ordercondition = Encoding.ASCII.GetString(Reply.ORDERCONDITION);
                 string offset = Encoding.ASCII.GetString(Reply.OPENOFFSETFLAG);
                 decimal matchprice = decimal.Parse(Encoding.ASCII.GetString(Reply.MATCHPRICE));
                 int matchquantity = int.Parse(Encoding.ASCII.GetString(Reply.MATCHQUNTITY));
@@ -2307,7 +2278,6 @@ namespace com.solnobex.BI
                 string webcode = Encoding.ASCII.GetString(Reply.WEBCODE);
                 matchtime = matchtime.Substring(0, 2) + ":" + matchtime.Substring(2, 2) + ":" + matchtime.Substring(4, 2);
                 string orderkind = Encoding.ASCII.GetString(Reply.ORDERKIND);
-                string sourcecode = "";
                 seq = seq.Trim();
                 lock (_OrderReply)
                 {
@@ -2349,7 +2319,6 @@ namespace com.solnobex.BI
                     }
                     if (drSel.Length != 0)
                     {
-                        string tmpstatuscode = drSel[0]["Statuscode"].ToString();
                         drSel[0].BeginEdit();
                         drSel[0]["ORDERNO"] = orderno;
                         drSel[0]["TRADEDATE"] = orderdate;
@@ -2441,7 +2410,7 @@ namespace com.solnobex.BI
                             dr["MATCHQTY"] = int.Parse(dr["MatchQty"].ToString()) + matchquantity;
                             dr["ORDERPRICE"] = matchprice;
                             dr["NETWORKID"] = networkid;
-                            dr["SEQ"] = seq.Trim(); ;
+                            dr["SEQ"] = seq.Trim();
                             dr["ORDERSTATUS"] = MATCHED;
                             dr["STATUSCODE"] = MATCHED_CODE;
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), productid);
@@ -2562,15 +2531,12 @@ namespace com.solnobex.BI
                 int orderquantity = int.Parse(Encoding.ASCII.GetString(Reply.ORDERQUANTITY));
                 int afterqty = int.Parse(Encoding.ASCII.GetString(Reply.AFTERQUANTITY));
                 int beforeqty = int.Parse(Encoding.ASCII.GetString(Reply.BEFOREQUANTITY));
-                string offset = Encoding.ASCII.GetString(Reply.OPENOFFSETFLAG);
-                string ordercondition = Encoding.ASCII.GetString(Reply.ORDERCONDITION);
                 string brokerid = Encoding.ASCII.GetString(Reply.BROKERID);
                 string orderdate = Encoding.ASCII.GetString(Reply.TRADEDATE);
                 string ordertime = Encoding.ASCII.GetString(Reply.ORDERTIME);
                 string webcode = Encoding.ASCII.GetString(Reply.WEBCODE);
                 string sourcecode = Encoding.ASCII.GetString(Reply.SOURCECODE);
                 string orderkind = Encoding.ASCII.GetString(Reply.ORDERKIND);
-                string time = "";
                 seq = seq.Trim();
                 ordertime = ordertime.Substring(0, 2) + ":" + ordertime.Substring(2, 2) + ":" + ordertime.Substring(4, 2);
                 lock (_OrderReply)
@@ -2614,7 +2580,6 @@ namespace com.solnobex.BI
 
                     if (drSel.Length != 0)
                     {
-                        string tmpstatuscode = drSel[0]["Statuscode"].ToString();
                         drSel[0].BeginEdit();
                         drSel[0]["ORDERNO"] = orderno;
                         drSel[0]["TRADEDATE"] = orderdate;
@@ -2649,8 +2614,7 @@ namespace com.solnobex.BI
                         if (drSel[0]["STATUSCODE"].ToString() != "ERRDS48")
                             if ((int)drSel[0]["MATCHQTY"] > 0)
                             {
-                                string subact1 = drSel[0]["ORDERCONDITION"].ToString();
-                                if (subact1 == "R")
+                                if (drSel[0]["ORDERCONDITION"].ToString() == "R")
                                 {
                                     if (exectype == "4")
                                     {
