@@ -165,7 +165,7 @@ namespace com.solnobex.BI
         /// <returns></returns>
         public static decimal getPrice(int h, int t, string OrderPrice)
         {
-            return Decimal.Parse(OrderPrice.Substring(0, h) + "." + OrderPrice.Substring(h, t).ToString());
+            return Decimal.Parse(OrderPrice.Substring(0, h) + "." + OrderPrice.Substring(h, t));
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace com.solnobex.BI
                     result = Sign == "" ? BitConverter.GetBytes(UInt64.Parse(OrderPrice)) : BitConverter.GetBytes(Int64.Parse(OrderPrice));
                     if (BitConverter.IsLittleEndian) Array.Reverse(result);
                 }
-                else if (Length > 4 && !(Length > 9))
+                else if (Length > 4)
                 {
                     result = Sign == "" ? BitConverter.GetBytes(UInt32.Parse(OrderPrice)) : BitConverter.GetBytes(Int32.Parse(OrderPrice));
                     if (BitConverter.IsLittleEndian) Array.Reverse(result);
@@ -248,7 +248,7 @@ namespace com.solnobex.BI
                     result = Sign == "" ? BitConverter.GetBytes(UInt64.Parse(OrderPrice)) : BitConverter.GetBytes(Int64.Parse(OrderPrice));
                     if (BitConverter.IsLittleEndian) Array.Reverse(result);
                 }
-                else if (Length > 4 && !(Length > 9))
+                else if (Length > 4)
                 {
                     result = Sign == "" ? BitConverter.GetBytes(UInt32.Parse(OrderPrice)) : BitConverter.GetBytes(Int32.Parse(OrderPrice));
                     if (BitConverter.IsLittleEndian) Array.Reverse(result);
@@ -264,56 +264,49 @@ namespace com.solnobex.BI
 
         public static string setPriceCOMP(string Sign, int h, int t, byte[] Price)
         {
-            try
+            int Length = h + t;
+            string OrderPrice = "";
+            if (BitConverter.IsLittleEndian) Array.Reverse(Price = (byte[])Price.Clone());
+            if (Length > 9)
             {
-                int Length = h + t;
-                string OrderPrice = "";
-                if (BitConverter.IsLittleEndian) Array.Reverse(Price = (byte[])Price.Clone());
-                if (Length > 9)
+                if (t > 0)
                 {
-                    if (t > 0)
-                    {
-                        OrderPrice = Sign == "" ? BitConverter.ToUInt64(Price, 0).ToString() : BitConverter.ToInt64(Price, 0).ToString();
-                        OrderPrice = OrderPrice.PadLeft(Length, '0');
-                        OrderPrice = OrderPrice.Substring(0, OrderPrice.Length - t) + "." + OrderPrice.Substring(OrderPrice.Length - t, t);
-                    }
-                    else
-                    {
-                        OrderPrice = Sign == "" ? BitConverter.ToUInt64(Price, 0).ToString() : BitConverter.ToInt64(Price, 0).ToString();
-                    }
-                }
-                else if (Length > 4 && !(Length > 9))
-                {
-                    if (t > 0)
-                    {
-                        OrderPrice = Sign == "" ? BitConverter.ToUInt32(Price, 0).ToString() : BitConverter.ToInt32(Price, 0).ToString();
-                        OrderPrice = OrderPrice.PadLeft(Length, '0');
-                        OrderPrice = OrderPrice.Substring(0, OrderPrice.Length - t) + "." + OrderPrice.Substring(OrderPrice.Length - t, t);
-                    }
-                    else
-                    {
-                        OrderPrice = Sign == "" ? BitConverter.ToUInt32(Price, 0).ToString() : BitConverter.ToInt32(Price, 0).ToString();
-                    }
+                    OrderPrice = Sign == "" ? BitConverter.ToUInt64(Price, 0).ToString() : BitConverter.ToInt64(Price, 0).ToString();
+                    OrderPrice = OrderPrice.PadLeft(Length, '0');
+                    OrderPrice = OrderPrice.Substring(0, OrderPrice.Length - t) + "." + OrderPrice.Substring(OrderPrice.Length - t, t);
                 }
                 else
                 {
-                    if (t > 0)
-                    {
-                        OrderPrice = Sign == "" ? BitConverter.ToUInt16(Price, 0).ToString() : BitConverter.ToInt16(Price, 0).ToString();
-                        OrderPrice = OrderPrice.PadLeft(Length, '0');
-                        OrderPrice = OrderPrice.Substring(0, OrderPrice.Length - t) + "." + OrderPrice.Substring(OrderPrice.Length - t, t);
-                    }
-                    else
-                    {
-                        OrderPrice = Sign == "" ? BitConverter.ToUInt16(Price, 0).ToString() : BitConverter.ToInt16(Price, 0).ToString();
-                    }
+                    OrderPrice = Sign == "" ? BitConverter.ToUInt64(Price, 0).ToString() : BitConverter.ToInt64(Price, 0).ToString();
                 }
-                return OrderPrice.TrimStart('0').PadLeft(1, '0');
             }
-            catch (Exception)
+            else if (Length > 4)
             {
-                throw;
+                if (t > 0)
+                {
+                    OrderPrice = Sign == "" ? BitConverter.ToUInt32(Price, 0).ToString() : BitConverter.ToInt32(Price, 0).ToString();
+                    OrderPrice = OrderPrice.PadLeft(Length, '0');
+                    OrderPrice = OrderPrice.Substring(0, OrderPrice.Length - t) + "." + OrderPrice.Substring(OrderPrice.Length - t, t);
+                }
+                else
+                {
+                    OrderPrice = Sign == "" ? BitConverter.ToUInt32(Price, 0).ToString() : BitConverter.ToInt32(Price, 0).ToString();
+                }
             }
+            else
+            {
+                if (t > 0)
+                {
+                    OrderPrice = Sign == "" ? BitConverter.ToUInt16(Price, 0).ToString() : BitConverter.ToInt16(Price, 0).ToString();
+                    OrderPrice = OrderPrice.PadLeft(Length, '0');
+                    OrderPrice = OrderPrice.Substring(0, OrderPrice.Length - t) + "." + OrderPrice.Substring(OrderPrice.Length - t, t);
+                }
+                else
+                {
+                    OrderPrice = Sign == "" ? BitConverter.ToUInt16(Price, 0).ToString() : BitConverter.ToInt16(Price, 0).ToString();
+                }
+            }
+            return OrderPrice.TrimStart('0').PadLeft(1, '0');
         }
 
         /// <summary>
@@ -329,9 +322,7 @@ namespace com.solnobex.BI
 
             while (intValue != 0)
             {
-                int iIndex = 0;
-
-                iIndex = (int)(intValue % seedValue.Length);
+                int iIndex = (int)(intValue % seedValue.Length);
 
                 result = seedValue.Substring(iIndex, 1) + result;
 
@@ -369,13 +360,9 @@ namespace com.solnobex.BI
                 {
                     int temp = seedValue.IndexOf(strValue.Substring(i, 1));
 
-                    long Length = 0;
+                    long PlaceValue = (long)System.Math.Pow(seedValue.Length, strValue.Length - 1 - i);
 
-                    Length = strValue.Length - 1 - i;
-
-                    Length = (long)System.Math.Pow(seedValue.Length, Length);
-
-                    result += temp * Length;
+                    result += temp * PlaceValue;
 
                 }
 
@@ -390,14 +377,12 @@ namespace com.solnobex.BI
         public static byte[] AESEncrypt(string plainText)
         {
             byte[] EncryptBytes = Encoding.ASCII.GetBytes(plainText);
-            byte[] Key = new byte[16];
-            byte[] Vector = new byte[16];
             byte[] Encrypted;
 
             string kvPassword = "CHANGE_ME_KEY";
 
-            Key = Encoding.ASCII.GetBytes(kvPassword.PadRight(16, '_'));
-            Vector = Encoding.ASCII.GetBytes(kvPassword.PadLeft(16, '_'));
+            byte[] Key = Encoding.ASCII.GetBytes(kvPassword.PadRight(16, '_'));
+            byte[] Vector = Encoding.ASCII.GetBytes(kvPassword.PadLeft(16, '_'));
 
             using (RijndaelManaged rijAlg = new RijndaelManaged())
             {
@@ -431,13 +416,11 @@ namespace com.solnobex.BI
         public static byte[] AESDecrypt(byte[] cipherBytes)
         {
             byte[] plaintext;
-            byte[] Key = new byte[16];
-            byte[] Vector = new byte[16];
 
             string kvPassword = "CHANGE_ME_KEY";
 
-            Key = Encoding.ASCII.GetBytes(kvPassword.PadRight(16, '_'));
-            Vector = Encoding.ASCII.GetBytes(kvPassword.PadLeft(16, '_'));
+            byte[] Key = Encoding.ASCII.GetBytes(kvPassword.PadRight(16, '_'));
+            byte[] Vector = Encoding.ASCII.GetBytes(kvPassword.PadLeft(16, '_'));
 
             using (RijndaelManaged rijAlg = new RijndaelManaged())
             {
