@@ -401,9 +401,7 @@ namespace com.solnobex.BI
             _OrderReply.Columns["ORDERPRICE"].DefaultValue = 0;
             _OrderReply.Columns["ORDERQTY"].DefaultValue = 0;
             _OrderReply.Columns["MATCHQTY"].DefaultValue = 0;
-            // Column lookup by name falls back to a case-insensitive match, so "NoMatchQty" finds
-            // NOMATCHQTY. CaseSensitive = true below affects value comparisons, not column names.
-            _OrderReply.Columns["NoMatchQty"].DefaultValue = 0;
+            _OrderReply.Columns["NOMATCHQTY"].DefaultValue = 0;
             _OrderReply.Columns["DELQTY"].DefaultValue = 0;
             _OrderReply.Columns["SEQ"].DefaultValue = "";
             _OrderReply.Columns["BROKERID"].DefaultValue = "";
@@ -1126,7 +1124,7 @@ namespace com.solnobex.BI
                             if (drSel.Length != 0)
                             {
                                 drSel[0].BeginEdit();
-                                drSel[0]["OrderStatus"] = ORDERINGDEL;
+                                drSel[0]["ORDERSTATUS"] = ORDERINGDEL;
                                 drSel[0]["RAWSTATUS"] = "1";
                                 drSel[0]["SOURCECODE"] = SOURCECODE;
                                 drSel[0].EndEdit();
@@ -1873,7 +1871,7 @@ namespace com.solnobex.BI
                         // with nothing unmatched retires.
                         if (!drSel[0]["RAWSTATUS"].ToString().Contains("E"))
                         {
-                            if (drSel[0]["RAWSTATUS"].ToString() != "12" && drSel[0]["RawStatus"].ToString() != "2")
+                            if (drSel[0]["RAWSTATUS"].ToString() != "12" && drSel[0]["RAWSTATUS"].ToString() != "2")
                             {
                                 if ((int)drSel[0]["NOMATCHQTY"] == 0 && drSel[0]["RAWSTATUS"].ToString().Contains("2") && ordertype != "M")
                                 {
@@ -2322,10 +2320,8 @@ namespace com.solnobex.BI
                         drSel[0].BeginEdit();
                         drSel[0]["ORDERNO"] = orderno;
                         drSel[0]["TRADEDATE"] = orderdate;
-                        // MATCHQTY accumulates across fills. Mixed-case names such as "MatchQty"
-                        // and "Statuscode" resolve because DataTable column lookup falls back to a
-                        // case-insensitive match.
-                        drSel[0]["MatchQty"] = int.Parse(drSel[0]["MATCHQTY"].ToString()) + matchquantity;
+                        // MATCHQTY accumulates across fills.
+                        drSel[0]["MATCHQTY"] = int.Parse(drSel[0]["MATCHQTY"].ToString()) + matchquantity;
                         // Example: 10 ordered, 4 already filled, 3 now, 1 reduced gives MATCHQTY 7
                         // and NOMATCHQTY 2. A negative result is floored at 0. With ORDERQTY 0 the
                         // unmatched count is left as it was.
@@ -2407,7 +2403,7 @@ namespace com.solnobex.BI
                             dr["PRODUCTKIND"] = productkind;
                             dr["BS"] = bs;
                             dr["PRODUCTID"] = productid;
-                            dr["MATCHQTY"] = int.Parse(dr["MatchQty"].ToString()) + matchquantity;
+                            dr["MATCHQTY"] = int.Parse(dr["MATCHQTY"].ToString()) + matchquantity;
                             dr["ORDERPRICE"] = matchprice;
                             dr["NETWORKID"] = networkid;
                             dr["SEQ"] = seq.Trim();
@@ -2471,9 +2467,9 @@ namespace com.solnobex.BI
                     ReplyMatchDr["MATCHPRICE1"] = matchprice1;
                     ReplyMatchDr["MATCHQTY1"] = matchquantity1;
                     ReplyMatchDr["BS2"] = bs2;
-                    ReplyMatchDr["productId2"] = productid2;
-                    ReplyMatchDr["MatchPrice2"] = matchprice2;
-                    ReplyMatchDr["MatchQty2"] = matchquantity2;
+                    ReplyMatchDr["PRODUCTID2"] = productid2;
+                    ReplyMatchDr["MATCHPRICE2"] = matchprice2;
+                    ReplyMatchDr["MATCHQTY2"] = matchquantity2;
                     ReplyMatchDr["NETWORKID"] = networkid;
                     ReplyMatchDr["PRODUCTKIND"] = productkind;
                     ReplyMatchDr["OPENOFFSETFLAG"] = offset;
@@ -2656,7 +2652,7 @@ namespace com.solnobex.BI
                             }
                         drSel[0]["NETWORKID"] = networkid;
                         drSel[0]["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
-                        drSel[0]["RAWSTATUS"] = drSel[0]["RawStatus"].ToString() + "3";
+                        drSel[0]["RAWSTATUS"] = drSel[0]["RAWSTATUS"].ToString() + "3";
                         drSel[0].EndEdit();
                         ReplyObject.ReplyDr = _OrderReply.NewRow();
                         CopySrcToDesRow(ReplyObject.ReplyDr, drSel[0]);
@@ -2714,15 +2710,15 @@ namespace com.solnobex.BI
                             else
                             {
                                 dr["ORDERSTATUS"] = ORDEREDDEL;
-                                dr["Statuscode"] = ORDEREDDEL_CODE;
+                                dr["STATUSCODE"] = ORDEREDDEL_CODE;
                             }
 
                             dr["NETWORKID"] = networkid;
-                            dr["seq"] = seq.Trim();
+                            dr["SEQ"] = seq.Trim();
 
                             dr["BROKERID"] = brokerid;
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), productid);
-                            dr["mdate"] = System.DateTime.Now.ToString(MDATE_FORMAT);
+                            dr["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
                             dr["WEBCODE"] = webcode;
                             dr["ORDERKIND"] = orderkind;
                             dr["ORDERTYPE"] = ordertype;
