@@ -235,7 +235,7 @@ namespace com.solnobex.BI
         private string _seq = "";
         #endregion       
 
-        #region 建構函數(
+        #region 建構函數
         /// <summary>
         /// Initializes a new instance of the <see cref="ReplyIntegration"/> class.
         /// </summary>
@@ -1432,7 +1432,6 @@ namespace com.solnobex.BI
                             dr["STATUSCODE"] = START;
                             dr["ORDERSTATUS"] = ORDERING;
                             dr["NETWORKID"] = networkid;
-                            dr["PRODUCTKIND"] = productkind;
                             dr["OPENOFFSETFLAG"] = openoffsetflag;
                             dr["ORDERTYPE"] = ordertype;
                             dr["ORDERCONDITION"] = ordercondition;
@@ -1676,7 +1675,6 @@ namespace com.solnobex.BI
                         drSel[0]["ORDERQTY"] = orderquantity;
                         drSel[0]["ORDERTIME"] = ordertime;
                         drSel[0]["ORDERPRICE"] = orderprice;
-                        drSel[0]["ORDERQTY"] = orderquantity;
                         // Without "E" the gateway's after-quantity is taken as the unmatched
                         // count. With "E" a fill or reduction was already applied, so the count is
                         // derived as ORDERQTY - MATCHQTY - DELQTY and floored at 0. Example: 10
@@ -1934,10 +1932,8 @@ namespace com.solnobex.BI
                             dr["OPENOFFSETFLAG"] = offset;
                             dr["ORDERTYPE"] = ordertype;
                             dr["ORDERCONDITION"] = ordercondition;
-                            dr["NETWORKID"] = networkid;
                             dr["SEQ"] = seq;
                             dr["MDATE"] = System.DateTime.Now.ToString(MDATE_FORMAT);
-                            dr["ORDERTYPE"] = ordertype;
                             dr["SOURCECODE"] = sourcecode;
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), productid);
                             if (exectype == "0")
@@ -2166,7 +2162,6 @@ namespace com.solnobex.BI
                             dr["PRODUCTKIND"] = productkind;
                             dr["OPENOFFSETFLAG"] = offset.Trim();
                             dr["ORDERCONDITION"] = ordercondition;
-                            dr["NETWORKID"] = networkid;
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), productid);
 
                             dr["STATUSCODE"] = statuscode;
