@@ -9,16 +9,16 @@ namespace BrilaNo
 {
     class CommonFunction
     {
-        /// <summary>/
+        /// <summary>
         /// RSA 公鑰
-        /// </summary>/
+        /// </summary>
         private static readonly string PublicRSAKey = "<RSAKeyValue><Modulus>xygZGUowoA3uuaBievORtmXsDMJirCF6pOESalqjYp4ev9RBNIwmEUVREDEyPTOvyex04A5bXHWoN2zboeTsHXkNa9FtMOJk8IICBOo3kodh7qsAKi7KtNbmBJUG9Km4K7AM6MbDcdlftS3QCgnmUgUidaXUNDc/AVcz4n6wNSJmNqPUysVkyK2C4yDkQZBxGmERW0CtOMaLeAX/I2rA37O+EUlz/FI4TOnpDFgTXpfEjuWXWCrJ/JRyoI6F5ItFcURYA99tRPwnfLGh1fwVYopzY4oLYIzStUUdBI6z/acxaIWeKKIdvBAraTFttrnD0MysJ0Sg+1uA3mzZ2kTrDQ==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
 
-        /// <summary>/
+        /// <summary>
         /// 用戶端加密 (AES+RSA)
-        /// </summary>/
-        /// <param name="plainText">明文</param>/
-        /// <returns>EncryptedPackage 實體</returns>/
+        /// </summary>
+        /// <param name="plainText">明文</param>
+        /// <returns>EncryptedPackage 實體</returns>
         public static EncryptedPackage ClientEncrypt(string plainText)
         {
             // Only a public key is loaded, so this instance can encrypt but not decrypt. The
